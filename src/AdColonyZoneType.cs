@@ -1,0 +1,8 @@
+namespace Common.Managers
+{
+    public enum AdColonyZoneType
+    {
+        Interstitial,
+        Rewarded
+    }
+}
