@@ -31,7 +31,7 @@ namespace Common.Managers
 
         private string appID
         {
-            get { return appIDAndroid; }
+            get { return Application.platform == RuntimePlatform.IPhonePlayer ? appIDiOS : appIDAndroid; }
         }
 
         public override void Init()

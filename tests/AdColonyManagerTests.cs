@@ -41,9 +41,12 @@ public class AdColonyManagerTests
         Assert.Equal("No appID configured in AdColonyManager!", e.Message);
 
         var manager = StartManagers("app");
+        manager.appIDiOS = "ios";
+        Application.platform = RuntimePlatform.IPhonePlayer;
         manager.DefineZoneID(AdColonyZoneType.Interstitial, "a");
         manager.DefineZoneID(AdColonyZoneType.Rewarded, "b");
         manager.InformZoneIDsReady();
+        Assert.Contains("configuring app ios ", log.ToString());
         RunFrames(2);
         Assert.True(manager.IsPlacementReadyToBeShown(AdColonyZoneType.Interstitial));
         Assert.True(manager.IsPlacementReadyToBeShown(AdColonyZoneType.Rewarded));
