@@ -17,6 +17,7 @@ namespace Common.Managers
 
         private Dictionary<string, Coroutine> adZoneToLateDownloadCoroutine;
         private Coroutine redownloadAllMissingCoroutine;
+        private System.Action<List<Zone>> onConfigurationCompleted;
 
         private AdOrientationType? adOrientationType;
         public string appIDAndroid = string.Empty;
@@ -115,7 +116,8 @@ namespace Common.Managers
 
             // Once configuration completes, one ad is requested for every defined zone. Later
             // requests come only from failure and show callbacks.
-            Ads.OnConfigurationCompleted += (List<Zone> obj) =>
+            Ads.OnConfigurationCompleted -= onConfigurationCompleted;
+            onConfigurationCompleted = (List<Zone> obj) =>
            {
                Debug.Log("AdColony configuration completed with zones:");
 
@@ -136,6 +138,7 @@ namespace Common.Managers
                    Debug.Log("AdColony starting to download zone: " + zoneIDPair.Value);
                }
            };
+            Ads.OnConfigurationCompleted += onConfigurationCompleted;
 
             Debug.Log("AdColony trying to configure with appID: " + appID + " and zones: " + zoneIds.ToStringPretty());
 
